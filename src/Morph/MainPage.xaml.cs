@@ -739,6 +739,7 @@ namespace Morph
             isStream=new IsolatedStorageFileStream("LoginState.txt",FileMode.OpenOrCreate,isoStore);
                     StreamReader sr = new StreamReader(isStream);
                     string str = sr.ReadToEnd();
+                    isStream.Dispose();
 
                     if (str.Length > 3)
                     {
@@ -877,6 +878,7 @@ namespace Morph
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             _mb.Process(Dispatcher, worker);
+            e.Cancel = worker.CancellationPending;
         }
         /// <summary>
         /// On a successful run, copies the written GIF into memory so it can be uploaded after the
@@ -1088,6 +1090,27 @@ namespace Morph
             info.Stream.Close();
         }
         
+        /// <summary>
+        /// Puts the built-in points into _grid1, then _grid2, and redraws them. For each grid the
+        /// text holds a line with its cell count, then (count+1)^2 lines "x y", fractions of the
+        /// canvas size, row by row from the top left.
+        /// </summary>
+        private void LoadData(Stream stream)
+        {
+            StreamReader sr = new StreamReader(stream);
+            foreach (MorphGrid grid in new MorphGrid[] { _grid1, _grid2 })
+            {
+                int nCount = Convert.ToInt32(sr.ReadLine());
+                List<Point> points = new List<Point>();
+                for (int i = 0; i < (nCount + 1) * (nCount + 1); i++)
+                {
+                    string[] strValues = sr.ReadLine().Split(' ');
+                    points.Add(new Point(Convert.ToDouble(strValues[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(strValues[1], System.Globalization.CultureInfo.InvariantCulture)));
+                }
+                grid.SetPoints(nCount, points);
+                grid.Draw();
+            }
+        }
 
         private void HideAllGrid()
         {
@@ -1304,7 +1327,7 @@ namespace Morph
         }
         private string _strTitle="";
         /// <summary>
-        /// Scans the page text one character at a time and compares the last seven characters
+        /// Scans the page text one character at a time and compares the last eight characters
         /// against the marker strings. The first marker found decides _bIsUse, which nearly every
         /// gallery and step handler checks before acting, and decides whether the advert browser
         /// and the Adver window are shown. The scan then stops.
@@ -1321,7 +1344,7 @@ namespace Morph
                 string strTemp = "";
                 if (str.Length > 7)
                 {
-                    strTemp = str.Substring(nLength - 7, 7);
+                    strTemp = str.Substring(nLength - 8, 8);
                 }
                 if (strTemp == "ALROLOR<")
                 {
