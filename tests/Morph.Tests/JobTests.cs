@@ -315,7 +315,7 @@ namespace Morph.Tests
             {
                 OpenStep3(s);
                 s.Host.Set("udFramesBetween", 3);
-                string path = Path.Combine(s.UploadFolder + "-saved.gif");
+                string path = s.UploadFolder + "-saved.gif";
                 try
                 {
                     List<AnimatedFrameResult> frames = Generate(s, path);
