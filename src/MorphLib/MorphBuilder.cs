@@ -33,11 +33,11 @@ namespace MorphLib
         // Outstream is flushed and left open.
         public void Process(Dispatcher dispatcher, BackgroundWorker worker)
         {
-            int[] source = null;
-            int[] target = null;
+            Picture source = null;
+            Picture target = null;
             int[] logo = null;
-            Point[] sourceMesh = null;
-            Point[] targetMesh = null;
+            int logoWidth = 0;
+            int logoHeight = 0;
             Exception error = null;
             using (ManualResetEvent done = new ManualResetEvent(false))
             {
@@ -45,11 +45,14 @@ namespace MorphLib
                 {
                     try
                     {
-                        source = (int[])Source.Pixels.Clone();
-                        target = (int[])Target.Pixels.Clone();
-                        logo = logo_bitmap == null ? null : (int[])logo_bitmap.Pixels.Clone();
-                        sourceMesh = SourceGrid.GetFractions();
-                        targetMesh = TargetGrid.GetFractions();
+                        source = new Picture(Source, SourceGrid);
+                        target = new Picture(Target, TargetGrid);
+                        if (logo_bitmap != null)
+                        {
+                            logo = (int[])logo_bitmap.Pixels.Clone();
+                            logoWidth = logo_bitmap.PixelWidth;
+                            logoHeight = logo_bitmap.PixelHeight;
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -87,19 +90,19 @@ namespace MorphLib
                 if (frames[i] == null)
                 {
                     double t = (double)i / (FramesBetween + 1);
-                    double[] meshX = new double[sourceMesh.Length];
-                    double[] meshY = new double[sourceMesh.Length];
+                    double[] meshX = new double[source.Mesh.Length];
+                    double[] meshY = new double[source.Mesh.Length];
                     for (int p = 0; p < meshX.Length; p++)
                     {
-                        meshX[p] = ((1 - t) * sourceMesh[p].X + t * targetMesh[p].X) * OutputWidth;
-                        meshY[p] = ((1 - t) * sourceMesh[p].Y + t * targetMesh[p].Y) * OutputHeight;
+                        meshX[p] = ((1 - t) * source.Mesh[p].X + t * target.Mesh[p].X) * OutputWidth;
+                        meshY[p] = ((1 - t) * source.Mesh[p].Y + t * target.Mesh[p].Y) * OutputHeight;
                     }
-                    int[] from = WarpOnto(source, Source, sourceMesh, SourceGrid.Count, meshX, meshY);
-                    int[] to = WarpOnto(target, Target, targetMesh, TargetGrid.Count, meshX, meshY);
+                    int[] from = source.WarpOnto(meshX, meshY, OutputWidth, OutputHeight);
+                    int[] to = target.WarpOnto(meshX, meshY, OutputWidth, OutputHeight);
                     frames[i] = Warp.Blend(from, to, t);
                     if (logo != null)
                     {
-                        Warp.Overlay(frames[i], OutputWidth, OutputHeight, logo, logo_bitmap.PixelWidth, logo_bitmap.PixelHeight);
+                        Warp.Overlay(frames[i], OutputWidth, OutputHeight, logo, logoWidth, logoHeight);
                     }
                 }
                 gif.AddFrame(frames[i]);
@@ -108,16 +111,38 @@ namespace MorphLib
             gif.Finish();
         }
 
-        private int[] WarpOnto(int[] pixels, WriteableBitmap bitmap, Point[] mesh, int count, double[] meshX, double[] meshY)
+        // A picture's pixels and its grid, read once on the UI thread: the points as fractions of
+        // the canvas, and in the picture's own pixels.
+        private class Picture
         {
-            double[] x = new double[mesh.Length];
-            double[] y = new double[mesh.Length];
-            for (int p = 0; p < mesh.Length; p++)
+            public readonly Point[] Mesh;
+            private readonly int[] _pixels;
+            private readonly int _width;
+            private readonly int _height;
+            private readonly int _count;
+            private readonly double[] _x;
+            private readonly double[] _y;
+
+            public Picture(WriteableBitmap bitmap, MorphGrid grid)
             {
-                x[p] = mesh[p].X * bitmap.PixelWidth;
-                y[p] = mesh[p].Y * bitmap.PixelHeight;
+                _pixels = (int[])bitmap.Pixels.Clone();
+                _width = bitmap.PixelWidth;
+                _height = bitmap.PixelHeight;
+                _count = grid.Count;
+                Mesh = grid.GetFractions();
+                _x = new double[Mesh.Length];
+                _y = new double[Mesh.Length];
+                for (int p = 0; p < Mesh.Length; p++)
+                {
+                    _x[p] = Mesh[p].X * _width;
+                    _y[p] = Mesh[p].Y * _height;
+                }
             }
-            return Warp.WarpMesh(pixels, bitmap.PixelWidth, bitmap.PixelHeight, x, y, meshX, meshY, count, OutputWidth, OutputHeight);
+
+            public int[] WarpOnto(double[] meshX, double[] meshY, int width, int height)
+            {
+                return Warp.WarpMesh(_pixels, _width, _height, _x, _y, meshX, meshY, _count, width, height);
+            }
         }
     }
 }
