@@ -38,10 +38,13 @@ namespace System.Windows.Controls
     {
         private object _content;
 
+        // Raised each time Content is set, for the XAML loader's bindings.
+        internal event EventHandler ContentChanged;
+
         public object Content
         {
             get { return _content; }
-            set { _content = value; Adopt(this, value); }
+            set { _content = value; Adopt(this, value); ContentChanged?.Invoke(this, EventArgs.Empty); }
         }
 
         internal override IEnumerable<UIElement> VisualChildren

@@ -45,17 +45,19 @@ namespace System.Windows
             {
                 ((FrameworkElement)component).NameScope = scope;
             }
-            Fill(component, root, new List<object>(), component, scope);
+            List<Action> bindings = new List<Action>();
+            Fill(component, root, new List<object>(), component, scope, bindings);
+            bindings.ForEach(bind => bind());
         }
 
-        private static object Create(XElement element, List<object> parents, object root, Dictionary<string, object> scope)
+        private static object Create(XElement element, List<object> parents, object root, Dictionary<string, object> scope, List<Action> bindings)
         {
             object value = Activator.CreateInstance(Resolve(element.Name));
-            Fill(value, element, parents, root, scope);
+            Fill(value, element, parents, root, scope, bindings);
             return value;
         }
 
-        private static void Fill(object target, XElement element, List<object> parents, object root, Dictionary<string, object> scope)
+        private static void Fill(object target, XElement element, List<object> parents, object root, Dictionary<string, object> scope, List<Action> bindings)
         {
             parents.Add(target);
             Type type = target.GetType();
@@ -96,24 +98,26 @@ namespace System.Windows
                     continue;
                 }
                 PropertyInfo property = Property(type, name);
-                if (!text.StartsWith("{Binding"))
+                if (text.StartsWith("{Binding"))
                 {
-                    property.SetValue(target, Convert(text, property.PropertyType, parents));
+                    bindings.Add(() => Bind(target, property, text, scope));
+                    continue;
                 }
+                property.SetValue(target, Convert(text, property.PropertyType, parents));
             }
             foreach (XElement child in element.Elements())
             {
                 string local = child.Name.LocalName;
                 if (!local.Contains('.'))
                 {
-                    AddContent(target, Create(child, parents, root, scope));
+                    AddContent(target, Create(child, parents, root, scope, bindings));
                     continue;
                 }
                 PropertyInfo property = Property(type, local.Substring(local.IndexOf('.') + 1));
                 object current = property.GetValue(target);
                 foreach (XElement item in child.Elements())
                 {
-                    object value = Create(item, parents, root, scope);
+                    object value = Create(item, parents, root, scope, bindings);
                     if (current is IDictionary)
                     {
                         XAttribute key = item.Attribute(XName.Get("Key", Xaml)) ?? item.Attribute(XName.Get("Name", Xaml));
@@ -130,6 +134,21 @@ namespace System.Windows
                 }
             }
             parents.RemoveAt(parents.Count - 1);
+        }
+
+        // The one binding form that the files use, {Binding Content, ElementName=NAME} on a
+        // ContentControl: the target shows the named element's Content and follows each set of it.
+        private static void Bind(object target, PropertyInfo property, string text, Dictionary<string, object> scope)
+        {
+            string[] parts = text.Substring(8).TrimEnd('}').Split(',').Select(p => p.Trim()).ToArray();
+            object source;
+            if (parts.Length != 2 || parts[0] != "Content" || !parts[1].StartsWith("ElementName=") || !scope.TryGetValue(parts[1].Substring(12), out source) || !(source is ContentControl))
+            {
+                throw new InvalidOperationException("Cannot honour binding " + text);
+            }
+            ContentControl element = (ContentControl)source;
+            property.SetValue(target, element.Content);
+            element.ContentChanged += (sender, e) => property.SetValue(target, element.Content);
         }
 
         private static PropertyInfo Property(Type type, string name)

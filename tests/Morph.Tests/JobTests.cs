@@ -415,12 +415,12 @@ namespace Morph.Tests
             {
                 OpenStep3(s);
                 s.Host.Hover("button3", 200, 300);
-                Assert.Equal((Text.strAutoMode, Visibility.Visible), (s.Find<Label>("Tooltip2").Content, s.Find<StackPanel>("Tooltip").Visibility));
+                Assert.Equal((Text.strAutoMode, Visibility.Visible, Text.strAutoMode), (s.Find<Label>("Tooltip2").Content, s.Find<StackPanel>("Tooltip").Visibility, s.Find<ContentPresenter>("Tooltip[0]").Content));
                 s.Host.Leave("button3");
                 Assert.Equal(Visibility.Collapsed, s.Find<StackPanel>("Tooltip").Visibility);
                 s.Host.Hover("btnSignup", 400, 300);
                 int n = Text.strSignUp.Length;
-                Assert.Equal((Text.strSignUp, new Thickness(400 - n * 6, 320, 0, 0)), (s.Find<Label>("Tooltip2").Content, s.Find<StackPanel>("Tooltip").Margin));
+                Assert.Equal((Text.strSignUp, new Thickness(400 - n * 6, 320, 0, 0), Text.strSignUp), (s.Find<Label>("Tooltip2").Content, s.Find<StackPanel>("Tooltip").Margin, s.Find<ContentPresenter>("Tooltip[0]").Content));
             }
         }
 
