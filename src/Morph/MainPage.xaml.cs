@@ -391,8 +391,8 @@ namespace Morph
                     (LabelContentList.Children[_iFaceIndex % _iCountEachPage] as Label).Visibility = System.Windows.Visibility.Visible;
 
                     // The index moves forward only after a successful load. Any exception inside
-                    // the try leaves the start flag cleared, so the chain stops at that face
-                    // without a message.
+                    // the try leaves the start flag cleared, so the chain stops at that face with
+                    // a message.
                     sri.Stream.Dispose();
                     sri.Stream.Close();
                     _iFaceIndex++;
@@ -444,14 +444,16 @@ namespace Morph
                    
                 }
             
-                catch
+                catch (Exception error)
                 {
-                    /* Silent */
+                    _bIsNowDownload = false;
+                    MessageBox.Show(error.Message);
                 }
                 
             }
             else
             {
+                _bIsNowDownload = false;
                 MessageBox.Show(e.Error.ToString());
             }
         }
@@ -462,6 +464,7 @@ namespace Morph
             {
                 StreamReader sr = new StreamReader(e.Result);
                 string content = sr.ReadToEnd();
+                sr.Dispose();
                 FindAndLoadData(content);
                 return;
             }
@@ -814,8 +817,8 @@ namespace Morph
             return false;
         }
         /// <summary>
-        /// Names longer than 20 characters are cut to 20 and lowercased for the test. Any character
-        /// that is not a digit or a lowercase letter becomes '-', so "my morph!" becomes
+        /// Names longer than 20 characters are cut to 20. The name is lowercased, and any character
+        /// that is not a digit or a lowercase letter becomes '-', so "My Morph!" becomes
         /// "my-morph-".
         /// </summary>
         private string CheckFinalName(string FinalName)
@@ -827,7 +830,7 @@ namespace Morph
             }
             else
             {
-                strName = FinalName;
+                strName = FinalName.ToLower();
             }
             int n = strName.Length;
             string strResult = "";
@@ -836,11 +839,11 @@ namespace Morph
                 char ch = Convert.ToChar(strName.Substring(i, 1));
                 if (IsCheckNumber(ch))
                 {
-                    strResult += FinalName.Substring(i, 1);
+                    strResult += strName.Substring(i, 1);
                 }
                 else if (IsCheckWork(ch))
                 {
-                    strResult += FinalName.Substring(i, 1);
+                    strResult += strName.Substring(i, 1);
                 }
                 else
                 {
@@ -890,12 +893,14 @@ namespace Morph
             {
                 string text = (Application.Current as App).strbinding.strCanceled;
                 tbStatus.Text = text;
+                save_Stream.Dispose();
                 return;
             }
             if (e.Error != null)
             {
                 string text = (Application.Current as App).strbinding.strError;
                 tbStatus.Text = text;
+                save_Stream.Dispose();
                 MessageBox.Show(e.Error.Message);
                 return;
             }
@@ -1261,11 +1266,11 @@ namespace Morph
             {
                 try
                 {
-                    iMorphIndex = iMorphIndex + (Convert.ToInt32(CurrentPage.Content.ToString()) - 1) * _iCountEachPage;
+                    iMorphIndex = iMorphIndex % _iCountEachPage + (Convert.ToInt32(CurrentPage.Content.ToString()) - 1) * _iCountEachPage;
                     _bIsNowDownload = true;
 
                     WebClient c = new WebClient();
-                    c.OpenReadAsync(new Uri("http://www.facegallery.example/testing/GIfFace/" + GIFFaceNameList[iMorphIndex], UriKind.RelativeOrAbsolute));
+                    c.OpenReadAsync(new Uri("http://www.facegallery.example/testing/GifFace/" + GIFFaceNameList[iMorphIndex], UriKind.RelativeOrAbsolute));
                     c.OpenReadCompleted += new OpenReadCompletedEventHandler(web_DowndLoadFace_OpenReadCompleted);
                     c.DownloadProgressChanged += new DownloadProgressChangedEventHandler(web_DowndLoadFace_DownloadProgressChanged);
 
@@ -1312,6 +1317,13 @@ namespace Morph
                 AnimationDownload.Visibility = Visibility.Collapsed;
                 AnimationScale.Stop();
             }
+            else
+            {
+                _bIsNowDownload = false;
+                AnimationDownload.Visibility = Visibility.Collapsed;
+                AnimationScale.Stop();
+                MessageBox.Show(args.Error.Message);
+            }
         }
         private void webClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
@@ -1320,6 +1332,7 @@ namespace Morph
             {
                 StreamReader sr = new StreamReader(e.Result);
                 string content = sr.ReadToEnd();
+                sr.Dispose();
                 FindTitle(content);
                 return;
             }
@@ -1832,7 +1845,8 @@ namespace Morph
             {
                 _bIsClipImage = false;
             }
-            WriteableBitmap TempBit = new WriteableBitmap((int)Width, (int)Height);
+            // A crop wholly outside the photo keeps one pixel.
+            WriteableBitmap TempBit = new WriteableBitmap((int)Math.Max(Width, 1), (int)Math.Max(Height, 1));
 
             TranslateTransform translateTransform2 = new TranslateTransform();
             translateTransform2.X = -left;
@@ -1873,7 +1887,7 @@ namespace Morph
 
             Tootil2.Visibility = System.Windows.Visibility.Collapsed;
 
-            _showTimer.Stop();
+            _showTimer2.Stop();
         }
         private void _showTimer2_Tick(object sender, EventArgs args)
         {
@@ -2671,7 +2685,7 @@ namespace Morph
 
              nCount = facenameclass.AGNameList.Count;
              _iGifFaceCount += nCount;
-             if (_iGifFaceCount == 0)
+             if (nCount + facenameclass.HNNameList.Count + facenameclass.OTNameList.Count + facenameclass.UZNameList.Count == 0)
              {
                  return;
              }

@@ -43,6 +43,36 @@ namespace Morph.Tests
             }
         }
 
+        // Runs `test` with the gallery's faces of the given names taken away (null) or replaced by
+        // the given bytes, then puts them back.
+        private static void WithFaces(Dictionary<string, byte[]> faces, Action test)
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "GifFace");
+            Dictionary<string, byte[]> saved = faces.Keys.ToDictionary(n => n, n => File.ReadAllBytes(Path.Combine(folder, n)));
+            try
+            {
+                foreach (KeyValuePair<string, byte[]> face in faces)
+                {
+                    if (face.Value == null)
+                    {
+                        File.Delete(Path.Combine(folder, face.Key));
+                    }
+                    else
+                    {
+                        File.WriteAllBytes(Path.Combine(folder, face.Key), face.Value);
+                    }
+                }
+                test();
+            }
+            finally
+            {
+                foreach (KeyValuePair<string, byte[]> face in saved)
+                {
+                    File.WriteAllBytes(Path.Combine(folder, face.Key), face.Value);
+                }
+            }
+        }
+
         // Step 3 opened with the whole photo and the auto grid loaded.
         private static void OpenStep3(Session s)
         {
@@ -161,6 +191,15 @@ namespace Morph.Tests
                 s.WaitForPage(15);
                 Assert.Equal(("1", "Amy"), ((string)s.Find<Label>("CurrentPage").Content, Names(s, 1)[0]));
             }
+            // Amy alone in A–G.
+            WithFaces(new[] { "Anna-lee.jpg", "Bob.jpg", "Clara.jpg", "Finn-olaf.jpg" }.ToDictionary(n => n, n => (byte[])null), () =>
+            {
+                using (Session s = new Session())
+                {
+                    s.WaitForPage(13);
+                    Assert.Equal(new[] { "Amy", "Hugo" }, Names(s, 2));
+                }
+            });
         }
 
         [Fact]
@@ -200,7 +239,34 @@ namespace Morph.Tests
                 s.Host.Click("DownloadStack");
                 s.Until(() => s.Find<Image>("image13").Opacity == 1.0);
                 Assert.Equal(Pixels(s.Find<Image>("image13")), Pixels(s.Find<Image>("ClipImage")));
+                // Download again on page 2 fetches the same face.
+                s.Host.Click("btnNext");
+                s.WaitForPage(2);
+                s.Host.Click("image11");
+                s.Host.Click("DownloadStack");
+                s.Until(() => s.Find<Image>("image11").Opacity == 1.0);
+                s.Host.Click("DownloadStack");
+                Assert.Equal(Visibility.Visible, s.Find<StackPanel>("AnimationDownload").Visibility);
+                s.Until(() => s.Find<StackPanel>("AnimationDownload").Visibility == Visibility.Collapsed);
+                // A face that fails to download is reported and ends the download.
+                s.StopGallery();
+                s.Host.DoubleClick("image10");
+                s.Until(() => s.Find<StackPanel>("AnimationDownload").Visibility == Visibility.Collapsed);
+                Assert.StartsWith("MessageBox: ", s.Host.Log.Last());
             }
+            // A thumbnail that can't be decoded is reported and stops the chain, and faces can
+            // still be downloaded.
+            WithFaces(new Dictionary<string, byte[]> { { "Bob.jpg", new byte[] { 1, 2, 3 } } }, () =>
+            {
+                using (Session s = new Session())
+                {
+                    s.Until(() => s.Host.Log.Count > 0);
+                    Assert.StartsWith("MessageBox: ", s.Host.Log[0]);
+                    Assert.Equal(new[] { "Amy", "Anna lee" }, Names(s, 2));
+                    s.Host.DoubleClick("image10");
+                    s.Until(() => s.Find<Image>("image10").Opacity == 1.0);
+                }
+            });
         }
 
         [Fact]
@@ -265,6 +331,12 @@ namespace Morph.Tests
                 object right = image2.Source;
                 s.Host.Click("button6");
                 Assert.Equal((right, left), (image1.Source, image2.Source));
+                // A crop wholly off the photo still opens step 3.
+                s.Host.Click("BtnPrevStep");
+                s.Host.Drag("ClipImage", 100, 100, 2000, 100);
+                s.Host.Click("BtnNextStep");
+                Assert.Equal(Visibility.Collapsed, s.Find<HyperlinkButton>("BtnNextStep").Visibility);
+                Assert.Empty(s.Host.Log);
             }
         }
 
@@ -348,10 +420,10 @@ namespace Morph.Tests
                 try
                 {
                     Generate(s, path);
-                    Assert.Equal("-y--orph-", s.Find<TextBox>("FinalFileName").Text);
+                    Assert.Equal("my-morph-", s.Find<TextBox>("FinalFileName").Text);
                     s.Until(() => s.Find<TextBox>("UploadAddress").Text.Length > 0);
                     string address = s.Find<TextBox>("UploadAddress").Text;
-                    Assert.StartsWith("http://www.facegallery.example/testing/Upload/-y--orph-", address);
+                    Assert.StartsWith("http://www.facegallery.example/testing/Upload/my-morph-", address);
                     Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(s.UploadFolder, address.Substring(address.LastIndexOf('/') + 1))));
                 }
                 finally
