@@ -698,7 +698,7 @@ namespace Morph
                     BtnPrevStep.IsEnabled = false;
                     if (!_bw.IsBusy)
                     {
-                        string text = (Application.Current as App).strbinding.srtProgress;
+                        string text = (Application.Current as App).strbinding.strProgress;
                         tbStatus.Text = text;
                         _bw.RunWorkerAsync();
                     }

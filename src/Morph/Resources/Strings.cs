@@ -26,9 +26,9 @@ namespace Morph.Resources
             get { return resourceManager; }
         }
 
-        public string srtProgress
+        public string strProgress
         {
-            get { return ResourceManager.GetString("srtProgress"); }
+            get { return ResourceManager.GetString("strProgress"); }
         }
 
         public string strCanceled
