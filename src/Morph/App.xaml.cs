@@ -42,57 +42,57 @@ namespace Morph
                 //german language
                 if (strCurrentCulture.Substring(0, 2) == "de")
                 {
-                    CultureInfo deculture = new CultureInfo("de-de");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("de-de");
+                    Thread.CurrentThread.CurrentUICulture = culture;
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "fr")
                 {
-                    CultureInfo deculture = new CultureInfo("fr-fr");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("fr-fr");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "es")
                 {
-                    CultureInfo deculture = new CultureInfo("es-es");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("es-es");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "pt")
                 {
-                    CultureInfo deculture = new CultureInfo("pt-pt");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("pt-pt");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
 
                 else if (strCurrentCulture.Substring(0, 2) == "tr")
                 {
-                    CultureInfo deculture = new CultureInfo("tr-tr");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("tr-tr");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
 
                 else if (strCurrentCulture.Substring(0, 2) == "hu")
                 {
-                    CultureInfo deculture = new CultureInfo("hu-hu");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("hu-hu");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
                 else if (strCurrentCulture.Substring(0,2) ==  "ru")
                 {
-                    CultureInfo deculture = new CultureInfo("ru-ru");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("ru-ru");
+                    Thread.CurrentThread.CurrentUICulture = culture;
                    
                 }
                 else if (strCurrentCulture == "zh-cn")
                 {
-                    CultureInfo deculture = new CultureInfo("zh-cn");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("zh-cn");
+                    Thread.CurrentThread.CurrentUICulture = culture;
                     
                 }
                 else if (strCurrentCulture == "zh-tw" || strCurrentCulture == "zh-hk")
                 {
-                    CultureInfo deculture = new CultureInfo("zh-tw");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("zh-tw");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
 
@@ -100,8 +100,8 @@ namespace Morph
 
                 else 
                 {
-                    CultureInfo deculture = new CultureInfo("en-us");
-                    Thread.CurrentThread.CurrentUICulture = deculture;
+                    CultureInfo culture = new CultureInfo("en-us");
+                    Thread.CurrentThread.CurrentUICulture = culture;
 
                 }
             }

@@ -38,8 +38,8 @@ namespace Morph
         private Stream save_Stream;
         private bool _bIsUse;
         private bool _bIsDisplayAdver;
-        private bool _bIsStatrReadTotalFace;
-        private bool _bIsStatrDownloadThumbanil;
+        private bool _bIsStartReadTotalFace;
+        private bool _bIsStartDownloadThumbnail;
         private bool _bIsStopDownloadThumbnail;
         private bool _bIsMoveClipImage;
         private double LeftWidth;
@@ -338,9 +338,9 @@ namespace Morph
         /// </summary>
         private void CompositionTarget_Rendering(object sender, EventArgs args)
         {
-            if (_bIsStatrReadTotalFace)
+            if (_bIsStartReadTotalFace)
             {
-                _bIsStatrReadTotalFace = false;
+                _bIsStartReadTotalFace = false;
                 WebClient webClientdownload = new WebClient();
                 webClientdownload.OpenReadCompleted += new OpenReadCompletedEventHandler(webClientdownload_OpenReadCompleted);
                 webClientdownload.OpenReadAsync(new Uri("http://www.facegallery.example/testing/GifFaceText/giffaceoffmaker.txt", UriKind.Absolute));
@@ -348,12 +348,12 @@ namespace Morph
 
             // _iGifFaceCount starts at -1, so no thumbnail is requested until a face list has been
             // parsed.
-            if (!_bIsStatrReadTotalFace && _iGifFaceCount > 0)
+            if (!_bIsStartReadTotalFace && _iGifFaceCount > 0)
             {
-                if (_bIsStatrDownloadThumbanil)
+                if (_bIsStartDownloadThumbnail)
                 {
                      _bIsNowDownload = true;
-                    _bIsStatrDownloadThumbanil = false;
+                    _bIsStartDownloadThumbnail = false;
                     WebClient webClientdownloadthumbnail = new WebClient();
                     webClientdownloadthumbnail.OpenReadCompleted += new OpenReadCompletedEventHandler(webClientdownloadthumbnail_OpenReadCompleted);
                     // Only one thumbnail is in flight at a time. The completion handler sets the
@@ -403,7 +403,7 @@ namespace Morph
                     if (_iFaceIndex > _iGifFaceCount - 1)
                     {
                         _bIsStopDownloadThumbnail = true;
-                        _bIsStatrDownloadThumbanil = false;
+                        _bIsStartDownloadThumbnail = false;
                         _bIsNowDownload = false;
                         btnNext.IsEnabled = false;
                         if (_iFaceIndex <= _iCountEachPage)
@@ -423,7 +423,7 @@ namespace Morph
                     if (_iFaceIndex % _iCountEachPage == 0)
                     {
                         _bIsStopDownloadThumbnail = true;
-                        _bIsStatrDownloadThumbanil = false;
+                        _bIsStartDownloadThumbnail = false;
                         if (_iFaceIndex > _iCountEachPage)
                         {
                             btnPrev.IsEnabled = true;
@@ -439,7 +439,7 @@ namespace Morph
                     else
                     {
                         _bIsStopDownloadThumbnail = false;
-                        _bIsStatrDownloadThumbanil = true;
+                        _bIsStartDownloadThumbnail = true;
                     }
                    
                 }
@@ -482,13 +482,13 @@ namespace Morph
                         GIFFaceNameList.Add("gifface" + i.ToString() + ".jpg");
                         SmallGIFFaceNameList.Add("smallgifface" + i.ToString() + ".jpg");
 
-                        DownloadFace nn = new DownloadFace();
-                        nn._bIsDownload = false;
-                        nn._iCurrentIndex = i - 1;
-                        DownloadFaceList.Add(nn);
+                        DownloadFace face = new DownloadFace();
+                        face._bIsDownload = false;
+                        face._iCurrentIndex = i - 1;
+                        DownloadFaceList.Add(face);
 
                     }
-                    _bIsStatrDownloadThumbanil = true;
+                    _bIsStartDownloadThumbnail = true;
                 }
             }
             catch
@@ -796,7 +796,7 @@ namespace Morph
          
         }
         /// <summary>
-        /// Codes 48–57 are '0'–'9'. In IsCheckWork, codes 97–122 are 'a'–'z'.
+        /// Codes 48–57 are '0'–'9'. In IsCheckLetter, codes 97–122 are 'a'–'z'.
         /// </summary>
         private bool IsCheckNumber(char char1)
         {
@@ -807,7 +807,7 @@ namespace Morph
             }
             return false;
         }
-        private bool IsCheckWork(char char1)
+        private bool IsCheckLetter(char char1)
         {
             int nValue = Convert.ToInt32(char1);
             if (nValue >= 97 && nValue <= 122)
@@ -841,7 +841,7 @@ namespace Morph
                 {
                     strResult += strName.Substring(i, 1);
                 }
-                else if (IsCheckWork(ch))
+                else if (IsCheckLetter(ch))
                 {
                     strResult += strName.Substring(i, 1);
                 }
@@ -1193,8 +1193,8 @@ namespace Morph
 
                         WebClient c = new WebClient();
                         c.OpenReadAsync(new Uri("http://www.facegallery.example/testing/GifFace/" + GIFFaceNameList[iMorphIndex], UriKind.RelativeOrAbsolute));
-                        c.OpenReadCompleted += new OpenReadCompletedEventHandler(web_DowndLoadFace_OpenReadCompleted);
-                        c.DownloadProgressChanged += new DownloadProgressChangedEventHandler(web_DowndLoadFace_DownloadProgressChanged);
+                        c.OpenReadCompleted += new OpenReadCompletedEventHandler(web_DownloadFace_OpenReadCompleted);
+                        c.DownloadProgressChanged += new DownloadProgressChangedEventHandler(web_DownloadFace_DownloadProgressChanged);
 
                         AnimationDownload.Visibility = Visibility.Visible;
                         ProgressText.Text = "0%";
@@ -1271,8 +1271,8 @@ namespace Morph
 
                     WebClient c = new WebClient();
                     c.OpenReadAsync(new Uri("http://www.facegallery.example/testing/GifFace/" + GIFFaceNameList[iMorphIndex], UriKind.RelativeOrAbsolute));
-                    c.OpenReadCompleted += new OpenReadCompletedEventHandler(web_DowndLoadFace_OpenReadCompleted);
-                    c.DownloadProgressChanged += new DownloadProgressChangedEventHandler(web_DowndLoadFace_DownloadProgressChanged);
+                    c.OpenReadCompleted += new OpenReadCompletedEventHandler(web_DownloadFace_OpenReadCompleted);
+                    c.DownloadProgressChanged += new DownloadProgressChangedEventHandler(web_DownloadFace_DownloadProgressChanged);
 
                     AnimationDownload.Visibility = Visibility.Visible;
                     ProgressText.Text = "0%";
@@ -1288,7 +1288,7 @@ namespace Morph
             }
         }
 
-        private void web_DowndLoadFace_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs args)
+        private void web_DownloadFace_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs args)
         {
             ProgressText.Text = args.ProgressPercentage.ToString() + "%";
         }
@@ -1297,7 +1297,7 @@ namespace Morph
         /// _bIsChangeFace makes step 3 reload image2 from it. Marking the face as downloaded keeps
         /// its thumbnail at full opacity when the page is shown again.
         /// </summary>
-        private void web_DowndLoadFace_OpenReadCompleted(object sender, OpenReadCompletedEventArgs args)
+        private void web_DownloadFace_OpenReadCompleted(object sender, OpenReadCompletedEventArgs args)
         {
             if (args.Error == null)
             {
@@ -1445,7 +1445,7 @@ namespace Morph
 
             // This is set whether or not a marker was found. It is what lets
             // CompositionTarget_Rendering start the face-list download on the next frame.
-            _bIsStatrReadTotalFace = true;
+            _bIsStartReadTotalFace = true;
         }
         private void adver_Closed(object sender, EventArgs args)
         {
@@ -1504,7 +1504,7 @@ namespace Morph
                 return;
             }
 
-            if (_bIsStatrDownloadThumbanil)
+            if (_bIsStartDownloadThumbnail)
             {
                 return;
             }
@@ -1567,7 +1567,7 @@ namespace Morph
                     ImageList[i].Source = null;
                 }
 
-                _bIsStatrDownloadThumbanil = true;
+                _bIsStartDownloadThumbnail = true;
                 return;
             }
         }
@@ -1581,7 +1581,7 @@ namespace Morph
             {
                 return;
             }
-            if (_bIsStatrDownloadThumbanil)
+            if (_bIsStartDownloadThumbnail)
             {
                 return;
             }
@@ -2537,10 +2537,10 @@ namespace Morph
                 GIFFaceNameList.Add(CurrentFaceNameList[i]);
                 // Thumbnails and full faces use the same file name here.
                 SmallGIFFaceNameList.Add(CurrentFaceNameList[i]);
-                DownloadFace nn = new DownloadFace();
-                nn._bIsDownload = false;
-                nn._iCurrentIndex = i;
-                DownloadFaceList.Add(nn);
+                DownloadFace face = new DownloadFace();
+                face._bIsDownload = false;
+                face._iCurrentIndex = i;
+                DownloadFaceList.Add(face);
             }
 
             for (int i = 0; i < _iCountEachPage; i++)
@@ -2553,7 +2553,7 @@ namespace Morph
             ComputeCurrentPage();
             ImageRectangle.Visibility = System.Windows.Visibility.Collapsed;
            
-                _bIsStatrDownloadThumbanil = true;
+                _bIsStartDownloadThumbnail = true;
            
         }
         private int _iGifFaceCount = -1;
@@ -2579,15 +2579,15 @@ namespace Morph
                         // before it) and appends ".jpg", so "Abc-def\r\n" becomes "Abc-def.jpg".
                         // Text after the final '\n' is ignored, and a line that is only "\n" makes
                         // Substring throw.
-                        string strTootal = str.Substring(0, str.Length -2)+ ".jpg";
-                        AddFaceName(nData, strTootal);
+                        string strFaceName = str.Substring(0, str.Length -2)+ ".jpg";
+                        AddFaceName(nData, strFaceName);
                         str = "";
                     }
                 }
             }
             ResetAllData();
-            _bIsStatrReadTotalFace = false;
-            _bIsStatrDownloadThumbanil = true; 
+            _bIsStartReadTotalFace = false;
+            _bIsStartDownloadThumbnail = true; 
         }
         /// <summary>
         /// Buckets use the character codes of uppercase letters: 65–71 is A–G, 72–78 is H–N, 79–84
@@ -2698,12 +2698,12 @@ namespace Morph
                  string str = facenameclass.AGNameList[i];
                  GIFFaceNameList.Add(str);
                  SmallGIFFaceNameList.Add(str);
-                 DownloadFace nn = new DownloadFace();
-                 nn._bIsDownload = false;
+                 DownloadFace face = new DownloadFace();
+                 face._bIsDownload = false;
                  // _iCurrentIndex restarts at 0 in every bucket, so it is a position within the
                  // bucket, not within the combined list.
-                 nn._iCurrentIndex = i;
-                 DownloadFaceList.Add(nn);
+                 face._iCurrentIndex = i;
+                 DownloadFaceList.Add(face);
              }
                  nCount = facenameclass.HNNameList.Count;
                  _iGifFaceCount += nCount;
@@ -2713,10 +2713,10 @@ namespace Morph
                      GIFFaceNameList.Add(str);
                      SmallGIFFaceNameList.Add(str);
 
-                     DownloadFace nn = new DownloadFace();
-                     nn._bIsDownload = false;
-                     nn._iCurrentIndex = i;
-                     DownloadFaceList.Add(nn);
+                     DownloadFace face = new DownloadFace();
+                     face._bIsDownload = false;
+                     face._iCurrentIndex = i;
+                     DownloadFaceList.Add(face);
                  }
                  nCount = facenameclass.OTNameList.Count;
                  _iGifFaceCount += nCount;
@@ -2725,10 +2725,10 @@ namespace Morph
                      string str = facenameclass.OTNameList[i];
                      GIFFaceNameList.Add(str);
                      SmallGIFFaceNameList.Add(str);
-                     DownloadFace nn = new DownloadFace();
-                     nn._bIsDownload = false;
-                     nn._iCurrentIndex = i;
-                     DownloadFaceList.Add(nn);
+                     DownloadFace face = new DownloadFace();
+                     face._bIsDownload = false;
+                     face._iCurrentIndex = i;
+                     DownloadFaceList.Add(face);
                  }
 
                  nCount = facenameclass.UZNameList.Count;
@@ -2739,10 +2739,10 @@ namespace Morph
                      GIFFaceNameList.Add(str);
                      SmallGIFFaceNameList.Add(str);
 
-                     DownloadFace nn = new DownloadFace();
-                     nn._bIsDownload = false;
-                     nn._iCurrentIndex = i;
-                     DownloadFaceList.Add(nn);
+                     DownloadFace face = new DownloadFace();
+                     face._bIsDownload = false;
+                     face._iCurrentIndex = i;
+                     DownloadFaceList.Add(face);
                  }
              // The count started at -1, so adding 1 here makes it the sum of the four bucket
              // counts. For example, 3+2+0+1 gives -1+6+1 = 6.
@@ -2757,7 +2757,7 @@ namespace Morph
   
                  // Clearing every slot and setting this flag restarts the thumbnail chain at index
                  // 0.
-                 _bIsStatrDownloadThumbanil = true;
+                 _bIsStartDownloadThumbnail = true;
 
         }
         /// <summary>
