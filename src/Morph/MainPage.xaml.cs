@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using System.IO;
 using MorphLib;
 using System.Windows.Media.Imaging;
-using System.Windows.Input;
 using System.Net;
 using System.ComponentModel;
 using System.Windows.Resources;
@@ -623,8 +622,8 @@ namespace Morph
             if (_bIsAddYourFace)
             {
                 _bIsAddYourFace = false;
-                canvas1.Width = (double)e.NewSize.Width;
-                canvas1.Height = (double)e.NewSize.Height;
+                canvas1.Width = e.NewSize.Width;
+                canvas1.Height = e.NewSize.Height;
                 canvas1.Children.Clear();
                 _grid1 = new MorphGrid(canvas1, (int)udGridCount.Value);
                 _grid1.Draw();
@@ -644,8 +643,8 @@ namespace Morph
         private void image2_SizeChanged(object sender, SizeChangedEventArgs e)
         {
            
-                canvas2.Width = (double)e.NewSize.Width;
-                canvas2.Height = (double)e.NewSize.Height;
+                canvas2.Width = e.NewSize.Width;
+                canvas2.Height = e.NewSize.Height;
                 canvas2.Children.Clear();
                 _grid2 = new MorphGrid(canvas2, (int)udGridCount.Value);
                 _grid2.Draw();
@@ -1717,8 +1716,8 @@ namespace Morph
                 anioffsetX = ClipRectWidth / 50;
                 ClipRectangle.LayoutRoot.Width = nWidth;
                 ClipRectangle.LayoutRoot.Height = nHeight;
-                ClipRectangle.SetValue(Canvas.LeftProperty, (double)(-1.0 * 10.0 - nWidth));
-                ClipRectangle.SetValue(Canvas.TopProperty, (double)(-1.0 * 60.0));
+                ClipRectangle.SetValue(Canvas.LeftProperty, -1.0 * 10.0 - nWidth);
+                ClipRectangle.SetValue(Canvas.TopProperty, -1.0 * 60.0);
                 curPosition =  (double)ClipRectangle.GetValue(Canvas.LeftProperty);
                 prevPosition = curPosition;
                 _bIsTimeStart = false;
@@ -1746,8 +1745,8 @@ namespace Morph
                 }
                 ClipRectangle.LayoutRoot.Width = ClipRectWidth;
                 ClipRectangle.LayoutRoot.Height = ClipRectHeight;
-                ClipRectangle.SetValue(Canvas.TopProperty, (double)(-1.0 * 60.0));
-                ClipRectangle.SetValue(Canvas.LeftProperty, (double)(-1.0 * 10.0 - ClipRectWidth));
+                ClipRectangle.SetValue(Canvas.TopProperty, -1.0 * 60.0);
+                ClipRectangle.SetValue(Canvas.LeftProperty, -1.0 * 10.0 - ClipRectWidth);
                 SetPosition(sender);
                 return;
             }
@@ -1810,8 +1809,8 @@ namespace Morph
         {
             Image TempImg = new Image();
             TempImg.Source = PhotoImg.Source as WriteableBitmap;
-            TempImg.Width = (double)(PhotoImg.Source as WriteableBitmap).PixelWidth;
-            TempImg.Height = (double)(PhotoImg.Source as WriteableBitmap).PixelHeight;
+            TempImg.Width = (PhotoImg.Source as WriteableBitmap).PixelWidth;
+            TempImg.Height = (PhotoImg.Source as WriteableBitmap).PixelHeight;
             double left = ((double)ClipRectangle.GetValue(Canvas.LeftProperty) + 10) * _RatioX;
             double top = ((double)ClipRectangle.GetValue(Canvas.TopProperty) + 60) * _RatioY;
             double Width = ClipRectangle.ClipImage.Width * _RatioX;
@@ -1912,7 +1911,7 @@ namespace Morph
             _ClipBitmap = _bitmap;
             int _width = _bitmap.PixelWidth;
             int _height = _bitmap.PixelHeight;
-            double ratio2 = (double)_width / (double)_height;
+            double ratio2 = (double)_width / _height;
             if (Checkbox1.IsChecked == true)
             {
                 if(Math.Abs(ratio-ratio2)<0.05)
@@ -2016,7 +2015,7 @@ namespace Morph
             WriteableBitmap _bitmap = _wbCurrentFace;
             int _width = _bitmap.PixelWidth;
             int _height = _bitmap.PixelHeight;
-            double ratio2 = (double)_width / (double)_height;
+            double ratio2 = (double)_width / _height;
             if (Checkbox1.IsChecked == true)
             {
                 if (Math.Abs(ratio - ratio2) < 0.05)
@@ -2150,7 +2149,7 @@ namespace Morph
             _ClipBitmap = _bitmap;
             int _width = _bitmap.PixelWidth;
             int _height = _bitmap.PixelHeight;
-            double ratio2 = (double)_width / (double)_height;
+            double ratio2 = (double)_width / _height;
             if (Checkbox1.IsChecked == true)
             {
                 if (Math.Abs(ratio - ratio2) < 0.05)
@@ -2271,8 +2270,8 @@ namespace Morph
         {
             Image TempImg = new Image();
             TempImg.Source = PhotoImg.Source as WriteableBitmap;
-            TempImg.Width = (double)(PhotoImg.Source as WriteableBitmap).PixelWidth;
-            TempImg.Height = (double)(PhotoImg.Source as WriteableBitmap).PixelHeight;
+            TempImg.Width = (PhotoImg.Source as WriteableBitmap).PixelWidth;
+            TempImg.Height = (PhotoImg.Source as WriteableBitmap).PixelHeight;
             leftOffsetX = leftOffsetX + curleft;
             leftOffsetY = leftOffsetY + curtop;
             double left = leftOffsetX;
@@ -2332,8 +2331,8 @@ namespace Morph
         {
             Image TempImg = new Image();
             TempImg.Source = PhotoImg.Source as WriteableBitmap;
-            TempImg.Width = (double)(PhotoImg.Source as WriteableBitmap).PixelWidth;
-            TempImg.Height = (double)(PhotoImg.Source as WriteableBitmap).PixelHeight;
+            TempImg.Width = (PhotoImg.Source as WriteableBitmap).PixelWidth;
+            TempImg.Height = (PhotoImg.Source as WriteableBitmap).PixelHeight;
           
             leftOffsetX = leftOffsetX + curleft;
             leftOffsetY = leftOffsetY + curtop;
@@ -2770,7 +2769,7 @@ namespace Morph
             if (Checkbox1.IsChecked == true)
             {
                 double ratio = Width / Height;
-                        udHeight.Value = (double)320 / ratio;
+                        udHeight.Value = 320 / ratio;
             }
             else
             {
@@ -2853,7 +2852,7 @@ namespace Morph
             {
                 StreamResourceInfo sri = Application.GetResourceStream(new Uri("logo/watermark2.png", UriKind.RelativeOrAbsolute));
                 (Application.Current as App).App_Logobitmap = new WriteableBitmap(1, 1);
-                ((BitmapSource)(Application.Current as App).App_Logobitmap).SetSource(sri.Stream);
+                (Application.Current as App).App_Logobitmap.SetSource(sri.Stream);
                 (Application.Current as App).App_Logobitmap.Invalidate();
                 sri.Stream.Dispose();
                 sri.Stream.Close();
