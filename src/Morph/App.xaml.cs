@@ -42,57 +42,48 @@ namespace Morph
                 //german language
                 if (strCurrentCulture.Substring(0, 2) == "de")
                 {
-                    CultureInfo culture = new CultureInfo("de-de");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-de");
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "fr")
                 {
-                    CultureInfo culture = new CultureInfo("fr-fr");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-fr");
 
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "es")
                 {
-                    CultureInfo culture = new CultureInfo("es-es");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("es-es");
 
                 }
                 else if (strCurrentCulture.Substring(0, 2) == "pt")
                 {
-                    CultureInfo culture = new CultureInfo("pt-pt");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("pt-pt");
 
                 }
 
                 else if (strCurrentCulture.Substring(0, 2) == "tr")
                 {
-                    CultureInfo culture = new CultureInfo("tr-tr");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("tr-tr");
 
                 }
 
                 else if (strCurrentCulture.Substring(0, 2) == "hu")
                 {
-                    CultureInfo culture = new CultureInfo("hu-hu");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("hu-hu");
 
                 }
                 else if (strCurrentCulture.Substring(0,2) ==  "ru")
                 {
-                    CultureInfo culture = new CultureInfo("ru-ru");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru-ru");
                    
                 }
                 else if (strCurrentCulture == "zh-cn")
                 {
-                    CultureInfo culture = new CultureInfo("zh-cn");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh-cn");
                     
                 }
                 else if (strCurrentCulture == "zh-tw" || strCurrentCulture == "zh-hk")
                 {
-                    CultureInfo culture = new CultureInfo("zh-tw");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh-tw");
 
                 }
 
@@ -100,8 +91,7 @@ namespace Morph
 
                 else 
                 {
-                    CultureInfo culture = new CultureInfo("en-us");
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-us");
 
                 }
             }

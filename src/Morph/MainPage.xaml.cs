@@ -697,8 +697,7 @@ namespace Morph
                     BtnPrevStep.IsEnabled = false;
                     if (!_bw.IsBusy)
                     {
-                        string text = (Application.Current as App).strbinding.strProgress;
-                        tbStatus.Text = text;
+                        tbStatus.Text = (Application.Current as App).strbinding.strProgress;
                         _bw.RunWorkerAsync();
                     }
                 }
@@ -735,7 +734,6 @@ namespace Morph
         {
             using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] names = isoStore.GetFileNames();
                 IsolatedStorageFileStream isStream;
           
             isStream=new IsolatedStorageFileStream("LoginState.txt",FileMode.OpenOrCreate,isoStore);
@@ -745,8 +743,7 @@ namespace Morph
 
                     if (str.Length > 3)
                     {
-                        string strdata=str;
-                        (Application.Current as App).App_LoginState = Convert.ToBoolean(strdata);
+                        (Application.Current as App).App_LoginState = Convert.ToBoolean(str);
                         if ((Application.Current as App).App_LoginState)
                         {
                             (Application.Current as App).App_Logobitmap = null;
@@ -774,7 +771,6 @@ namespace Morph
         {
             using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] names = isoStore.GetFileNames();
                 IsolatedStorageFileStream isStream;
                 isStream = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate, isoStore);
                 StreamReader sr = new StreamReader(isStream);
@@ -890,15 +886,13 @@ namespace Morph
         {
             if (e.Cancelled)
             {
-                string text = (Application.Current as App).strbinding.strCanceled;
-                tbStatus.Text = text;
+                tbStatus.Text = (Application.Current as App).strbinding.strCanceled;
                 save_Stream.Dispose();
                 return;
             }
             if (e.Error != null)
             {
-                string text = (Application.Current as App).strbinding.strError;
-                tbStatus.Text = text;
+                tbStatus.Text = (Application.Current as App).strbinding.strError;
                 save_Stream.Dispose();
                 MessageBox.Show(e.Error.Message);
                 return;
@@ -906,8 +900,7 @@ namespace Morph
             StackProgress.Visibility = System.Windows.Visibility.Collapsed;
             Grid3Stack.IsHitTestVisible = true;
             BtnPrevStep.IsEnabled = true;
-            string strFinished = (Application.Current as App).strbinding.strFinished;
-            tbStatus.Text = strFinished;
+            tbStatus.Text = (Application.Current as App).strbinding.strFinished;
 
             // The copy is made before the file stream is closed. The Seek is needed because the
             // writer left the position at the end.
@@ -1003,8 +996,7 @@ namespace Morph
             {
                 if (_wbCurrentFace == null)
                 {
-                    string text = (Application.Current as App).strbinding.strBgNotDownload;
-                    MessageBox.Show(text);
+                    MessageBox.Show((Application.Current as App).strbinding.strBgNotDownload);
                 }
                 return;
             }
@@ -1013,8 +1005,7 @@ namespace Morph
             {
                 if (PhotoImg.Source == null)
                 {
-                    string text = (Application.Current as App).strbinding.strPhotoNotSel;
-                    MessageBox.Show(text);
+                    MessageBox.Show((Application.Current as App).strbinding.strPhotoNotSel);
                     return;
                 }
             }
@@ -1211,7 +1202,6 @@ namespace Morph
             }
             else
             {
-                iMorphIndex = -1;
                 iMorphIndex = ImageList.IndexOf((Image)sender);
                 if (iMorphIndex != -1)
                 {
@@ -2425,8 +2415,6 @@ namespace Morph
         /// </summary>
         private void getIndexImage(char _char)
         {
-            int nValue = CharList.IndexOf(_char);
-
             int nChar = Convert.ToInt32(_char);
             if (nChar >= 65 && nChar <= 71)
             {
@@ -2794,26 +2782,22 @@ namespace Morph
             Tooltip.Margin = new Thickness(e.GetPosition(null).X, e.GetPosition(null).Y, 0, 0);
             if (sender == button3)
             {
-                string text=(Application.Current as App).strbinding.strAutoMode;
-                Tooltip2.Content = text;
+                Tooltip2.Content = (Application.Current as App).strbinding.strAutoMode;
                 return;
             }
             if (sender == button4)
             {
-                string text=(Application.Current as App).strbinding.strManualMode;
-                Tooltip2.Content = text;
+                Tooltip2.Content = (Application.Current as App).strbinding.strManualMode;
                 return;
             }
             if (sender == button6)
             {
-                string text=(Application.Current as App).strbinding.strExchange;
-                Tooltip2.Content = text;
+                Tooltip2.Content = (Application.Current as App).strbinding.strExchange;
                 return;
             }
             if (sender == btnGenerate)
             {
-                string text=(Application.Current as App).strbinding.strGenerate;
-                Tooltip2.Content = text;
+                Tooltip2.Content = (Application.Current as App).strbinding.strGenerate;
                 return;
             }
 
