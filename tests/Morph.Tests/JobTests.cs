@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Morph.Tests
 {
-    // One test a job of shared/DESIGN.md, each through MainPage as the host runs it.
+    // One test for each thing a user does, each through MainPage as the host runs it.
     public class JobTests
     {
         private static readonly Strings Text = new Strings();
