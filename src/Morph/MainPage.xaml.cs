@@ -155,11 +155,6 @@ namespace Morph
             timer.Tick += new EventHandler(timer_Tick);
 
 
-            // Codes 65 to 90 are 'A' to 'Z'.
-            for (int i = 65; i <= 90; i++)
-            {
-                CharList.Add(Convert.ToChar(i));
-            }
             HideAllName();
             // A one-shot 200 ms delay before the auto grid data is loaded at step 3.
             _AutoDataTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
@@ -2408,7 +2403,6 @@ namespace Morph
            
 
         }
-        private List<char> CharList = new List<char>();
         /// <summary>
         /// Letters are grouped A–G, H–N, O–T and U–Z, like the buckets in AddFaceName. An empty
         /// bucket returns and leaves the current page as it was.
